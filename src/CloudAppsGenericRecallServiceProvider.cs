@@ -174,9 +174,9 @@ namespace Pelvevel.Messaging.RecallService {
             // Make sure the recallPath directory exists.
             string recallPathHostDirItem, recallPathRelativeForVirtualization;
             Utils.SplitRecallPathAndRestoredItemPath(retrieveLocation, out recallPathHostDirItem, out recallPathRelativeForVirtualization);
-            // Removes one trailing backslash so that joining with "\\" below gives a single
-            // separator.
-            if (recallPathHostDirItem.EndsWith("\\")) {
+            // Removes one trailing separator so that joining with the platform's separator below
+            // gives a single one.
+            if (recallPathHostDirItem.EndsWith(Path.DirectorySeparatorChar)) {
                 recallPathHostDirItem = recallPathHostDirItem.Substring(0, recallPathHostDirItem.Length - 1);
             }
             // CreateDirectory also creates any missing parent folders of the recall location.
@@ -196,7 +196,7 @@ namespace Pelvevel.Messaging.RecallService {
             string encodingReplacedFileName = _invalidFileCharsRegex.Replace(recallParameter.OriginalFileName, "");
             // The sanitised name is placed directly in the host folder. For example, an original
             // name "a:b?.txt" becomes "ab.txt" here.
-            string recallPath = recallPathHostDirItem + "\\" + encodingReplacedFileName;
+            string recallPath = recallPathHostDirItem + Path.DirectorySeparatorChar + encodingReplacedFileName;
 
             // if the file already exists, then we don't need to recall
             if (!File.Exists(recallPath)) {
@@ -254,7 +254,7 @@ namespace Pelvevel.Messaging.RecallService {
             }
             // The reported path is built the same way as the recall path, whether the item was
             // fetched now or already existed.
-            string recallPathForResultReporting = recallPathHostDirItem + "\\" + encodingReplacedFileName;
+            string recallPathForResultReporting = recallPathHostDirItem + Path.DirectorySeparatorChar + encodingReplacedFileName;
             if (!String.IsNullOrEmpty(recallParameter.FileGuid)) {
                 logger.DebugLvl(methodName, 2, "Recall item of fileGuid [{0}] succeeded", recallParameter.FileGuid);
             }
