@@ -1,4 +1,4 @@
-// Stand-in shared by the logging stand-ins below; not part of the real logging libraries.
+// Stand-in helper shared by the logging stand-ins EvEventLogger and EvDebugDM2Wrapper; not part of the real logging libraries.
 using System;
 
 namespace ManagedLogging {
