@@ -121,10 +121,10 @@ namespace Pelvevel.Messaging.RecallService {
     /// <summary>
     /// Recall/Restore Service Provider for Cloud Apps items.
     /// </summary>
-    [RecallServiceProviderAttribute((int)RecallServiceConstants.CLOUDAPPS_GENERIC_APPTYPE)]
-    [RecallServiceProviderAttribute((int)RecallServiceConstants.O365_APPTYPE)]
-    [RecallServiceProviderAttribute((int)RecallServiceConstants.ONEDRIVE_APPTYPE)]
-    [RecallServiceProviderAttribute((int)RecallServiceConstants.SHAREPOINT_APPTYPE)]
+    [RecallServiceProviderAttribute(RecallServiceConstants.CLOUDAPPS_GENERIC_APPTYPE)]
+    [RecallServiceProviderAttribute(RecallServiceConstants.O365_APPTYPE)]
+    [RecallServiceProviderAttribute(RecallServiceConstants.ONEDRIVE_APPTYPE)]
+    [RecallServiceProviderAttribute(RecallServiceConstants.SHAREPOINT_APPTYPE)]
     public class CloudAppsGenericRecallServiceProvider : IRecallService {
         /// <summary>
         /// Uses the web library's logger, while the parameter parser uses the managed event logger.
@@ -208,7 +208,7 @@ namespace Pelvevel.Messaging.RecallService {
                 StringBuilder failureReason = new StringBuilder(2048);
                 // A null or empty file GUID both count as absent, and the original path is sent
                 // instead.
-                bool isGuid = recallParameter.FileGuid != null && recallParameter.FileGuid != "" ? true : false;
+                bool isGuid = recallParameter.FileGuid != null && recallParameter.FileGuid != "";
                 string path;
                 if(isGuid)
                 {
@@ -233,8 +233,8 @@ namespace Pelvevel.Messaging.RecallService {
                                                    userGUID,
                                                    recallParameter.SourcePath,
                                                    recallPath,
-                                                   (int)recallParameter.CommCellNumber,
-                                                   recallParameter.DataType == SHAREPOINT_APP_TYPE ? (int)recallParameter.DataType : (int)CLOUD_APPS_GENERIC_APP_TYPE,
+                                                   recallParameter.CommCellNumber,
+                                                   recallParameter.DataType == SHAREPOINT_APP_TYPE ? recallParameter.DataType : CLOUD_APPS_GENERIC_APP_TYPE,
                                                    path,
                                                    isGuid,
                                                    AppGuid,
