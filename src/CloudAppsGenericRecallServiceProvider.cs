@@ -131,8 +131,6 @@ namespace Pelvevel.Messaging.RecallService {
         /// </summary>
         private readonly DM2WebLib.EvDebugDM2Wrapper logger = DM2WebLib.Utils.LogUtil.getLogger();
 
-        private const int CLOUD_APPS_GENERIC_APP_TYPE = 1341;
-        private const int SHAREPOINT_APP_TYPE = 78;
         private const string ERROR_CODE_KEY = "ErrorCode";
         /// <summary>
         /// Tab, double quote, asterisk, slash, colon, angle brackets, question mark, backslash,
@@ -234,7 +232,7 @@ namespace Pelvevel.Messaging.RecallService {
                                                    recallParameter.SourcePath,
                                                    recallPath,
                                                    recallParameter.CommCellNumber,
-                                                   recallParameter.DataType == SHAREPOINT_APP_TYPE ? recallParameter.DataType : CLOUD_APPS_GENERIC_APP_TYPE,
+                                                   recallParameter.DataType == RecallServiceConstants.SHAREPOINT_APPTYPE ? recallParameter.DataType : RecallServiceConstants.CLOUDAPPS_GENERIC_APPTYPE,
                                                    path,
                                                    isGuid,
                                                    AppGuid,
