@@ -199,7 +199,7 @@ namespace Pelvevel.Messaging.RecallService {
             // if the file already exists, then we don't need to recall
             if (!File.Exists(recallPath)) {
                 // recall the item 
-                var portNum = System.Environment.MachineName + "~" + Utils.GetEvmgrCPortNumber().ToString();
+                var evMgrCClient = System.Environment.MachineName + "~" + Utils.GetEvmgrCPortNumber().ToString();
                 var clientName = Utils.GetEvmgrCClientName();
                 // Preallocated so the native call can write its failure text into it; 2048 is the
                 // capacity handed over.
@@ -218,16 +218,16 @@ namespace Pelvevel.Messaging.RecallService {
                 }
 
                 // A null app GUID is normalised to an empty string before the native call.
-                string AppGuid="";
+                string appGuid="";
                 if (null != recallParameter.AppGuid && "" != recallParameter.AppGuid)
                 {
-                    AppGuid = recallParameter.AppGuid;
+                    appGuid = recallParameter.AppGuid;
                 }
 
                 // SharePoint items keep their own app type (78). Every other data type is sent as
                 // the generic cloud apps type (1341). The skip-index-lookup flag is passed as
                 // true.
-                int ret = RecallInterface_Retrieve(portNum,
+                int ret = RecallInterface_Retrieve(evMgrCClient,
                                                    userGUID,
                                                    recallParameter.SourcePath,
                                                    recallPath,
@@ -235,7 +235,7 @@ namespace Pelvevel.Messaging.RecallService {
                                                    recallParameter.DataType == RecallServiceConstants.SHAREPOINT_APPTYPE ? recallParameter.DataType : RecallServiceConstants.CLOUDAPPS_GENERIC_APPTYPE,
                                                    path,
                                                    isGuid,
-                                                   AppGuid,
+                                                   appGuid,
                                                    recallParameter.AppId,
                                                    clientName,
                                                    failureReason,
